@@ -9,7 +9,7 @@ namespace WIO.Comm {
 
   public class A0to10Config : ModuleConfig {
 
-    private const double _scale = 10;
+    protected double _scale = 10;
     private const double _maxADC = 8388608; // 2^23
 
     private readonly UInt32 _failoverAOUT1;

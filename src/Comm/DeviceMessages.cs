@@ -363,16 +363,16 @@ namespace WIO.Comm {
       _message.Add( outputNum );
       byte enable = ( forceOn ) ? (byte)1 : (byte)0;
       _message.Add( enable );
-      _message.AddRange( ConvertAnalogToDigital( forceVal ) );
+      _message.AddRange( ConvertAnalogToDigital( forceVal, _scale ) );
       _responseSize = 1;
       _responseId = (byte)( commandID + 1 );
     }
 
-    private Byte[] ConvertAnalogToDigital( Double dVal ) {
+    internal static Byte[] ConvertAnalogToDigital( Double dVal, Double scale ) {
       Byte[] bytes = new Byte[3];
       // Inverse of the image scaling: raw = value × 2^23 / scale, minus 1. So 5.0 on the 10 scale
       // becomes 4194303, which reads back as 5.0.
-      UInt32 val = (UInt32)( dVal * _maxADC / _scale );
+      UInt32 val = (UInt32)( dVal * _maxADC / scale );
 
       if ( val > 0 )
         val--;

@@ -124,6 +124,8 @@ namespace WIO
 
             while (!stop)
             {
+                _usbEvent.Reset();
+
                 //Priority given to messages already in communications queue
                 if (_usb.IsConnected())
                 {
@@ -132,6 +134,11 @@ namespace WIO
                     Message message;
                     while ((message = GetPostedMessage()) != null)
                     {
+                        if (!_usb.IsReady())
+                        {
+                            _usb.Connect();
+                        }
+
                         if (_usb.IsReady())
                         {
                             KickUIConnection();
@@ -146,14 +153,8 @@ namespace WIO
                                 _usb.Connect();
                             }
                         }
-                        else
-                        {
-                            _usb.Connect();
-                        }
                     }
                 }
-
-                _usbEvent.Reset();
 
                 stop = WaitHandle.WaitAny(waitHandles) == 0;
             }

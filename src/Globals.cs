@@ -41,6 +41,19 @@ namespace WIO
         }
     }
 
+    public class BooleanToLedStateConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return (value is bool && (bool)value) ? ActiproSoftware.Windows.Controls.Gauge.LedState.On : ActiproSoftware.Windows.Controls.Gauge.LedState.Off;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
     public class BooleanToBrushConverter : DependencyObject, System.Windows.Data.IValueConverter
     {
         public static readonly DependencyProperty FalseBrushProperty =

@@ -1,7 +1,7 @@
 /*
  * Runs one supplied delegate on a single background thread and coordinates its shutdown through
  * the public _stopEvent, which the controlling code sets and the work function is expected to
- * poll. Start must come first and spins until the thread is alive. Stop signals and then waits
+ * poll. Start must come first and spins until the thread has started. Stop signals and then waits
  * without limit, while ForceStop signals, waits 50 ms and then aborts. Because the thread is a
  * background thread, a work function still running at application exit does not keep the process
  * alive.
@@ -73,13 +73,19 @@ namespace WIO
             // Clear the event in preparation to restart the thread.
             this._stopEvent.Reset();
 
+            // A thread that has run cannot be started again, so a restart runs on a new one.
+            if ((this._thread.ThreadState & ThreadState.Unstarted) == 0)
+            {
+                this._thread = new Thread(DoWork) { IsBackground = true, Name = this._thread.Name };
+            }
+
             // Start the thread.
             this._thread.Start();
 
-            // Block untill the thread has started before returning.
+            // Block untill the thread has started (or already run its work) before returning.
             do
             {
-            } while (!_thread.IsAlive);
+            } while (!_thread.IsAlive && (_thread.ThreadState & ThreadState.Stopped) == 0);
         }
 
         // Requests the thread to stop and waits for the thread to stop.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using ActiproSoftware.Windows.Controls.Gauge;
 using WIO;
 using WIO.Comm;
@@ -268,6 +269,18 @@ public class CommJobTests
         Assert.False(finished);
         worker.Stop();
         Assert.True(finished);
+
+        // Started again after Stop, it runs its work again.
+        started.Reset();
+        finished = false;
+        worker.Start();
+        Assert.True(started.WaitOne(5000));
+        worker.Stop();
+        Assert.True(finished);
+
+        // A work function that returns at once does not keep Start waiting.
+        for (int i = 0; i < 200; i++)
+            Assert.True(Task.Run(() => new WorkerThread(() => { }).Start()).Wait(5000), "Start does not return");
     }
 
     [Fact]

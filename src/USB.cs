@@ -259,6 +259,8 @@ namespace WIO
                 byte[] buff = new byte[1];
                 retVal = _usbSpi.Functions.TxferSpiData(new byte[] { dataTx }, buff);
                 dataRx = buff[0];
+                if (retVal != SPI_TXFER_OK)
+                    _state = USB_STATE.Error;
             }
             catch (Exception ex)
             {

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using WIO;
 using WIO.Comm;
 using Xunit;
@@ -83,6 +85,29 @@ public class CommRuleTests
             link.NextRequest();
             Assert.Equal("WIO-G2", link.Next<IdentityDataArgs>().PartNumber);
         }
+    }
+
+    [Theory]
+    [InlineData(2)] // unplugged while the request goes out
+    [InlineData(5)] // unplugged once it is out, while the reply is awaited
+    public void UnpluggedMidMessage_TheMessageEndsInError_AndTheLinkStillStops(int bytesBeforeUnplug)
+    {
+        var link = new Link(request => IdentityReply());
+        var unplugged = new ManualResetEvent(false);
+        int bytes = 0;
+        MCP2210.DevIO.SpiSlave = tx =>
+        {
+            if (++bytes == bytesBeforeUnplug)
+            {
+                MCP2210.DevIO.SpiSlave = null;
+                unplugged.Set();
+            }
+            return link.Controller.Exchange(tx);
+        };
+        link.Comm.PostMessage(new IdentityRequest());
+
+        Assert.True(unplugged.WaitOne(5000));
+        Assert.True(Task.Run(() => link.Dispose()).Wait(5000), "the comm thread hangs on the unplugged adapter");
     }
 
     [Fact]

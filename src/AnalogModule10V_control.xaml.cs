@@ -330,7 +330,7 @@ namespace WIO
                 _current_module.aout1_failsafe_previous = _current_module.aout1_failsafe;
 
                 // send to module      
-                _mainWindow.PostCommMessage(new Comm.SendModuleCommand(new Comm.SetA0to10FailoverCmd((byte)_current_module.Id, _current_module.aout1_failsafe_enabled, _current_module.aout1_failsafe, _current_module.aout2_failsafe_enabled, _current_module.aout2_failsafe)), CommManager.MsgPriority.User);
+                _mainWindow.PostCommMessage(new Comm.SendModuleCommand(new Comm.SetA0to10FailoverCmd((byte)_current_module.Id, _current_module.aout1_failsafe_enabled, _current_module.aout1_failsafe, _current_module.aout2_failsafe_enabled, (_current_module.IsPropertyChanged("aout2_failsafe") ? _current_module.aout2_failsafe_previous : _current_module.aout2_failsafe))), CommManager.MsgPriority.User);
      
                 // reset fail safe display
                 ResetFailsafeDisplay(1);
@@ -581,7 +581,7 @@ namespace WIO
                  _current_module.aout2_failsafe_previous = _current_module.aout2_failsafe;
 
                  // send to module      
-                 _mainWindow.PostCommMessage(new Comm.SendModuleCommand(new Comm.SetA0to10FailoverCmd((byte)_current_module.Id, _current_module.aout1_failsafe_enabled, _current_module.aout1_failsafe, _current_module.aout2_failsafe_enabled, _current_module.aout2_failsafe)), CommManager.MsgPriority.User);
+                 _mainWindow.PostCommMessage(new Comm.SendModuleCommand(new Comm.SetA0to10FailoverCmd((byte)_current_module.Id, _current_module.aout1_failsafe_enabled, (_current_module.IsPropertyChanged("aout1_failsafe") ? _current_module.aout1_failsafe_previous : _current_module.aout1_failsafe), _current_module.aout2_failsafe_enabled, _current_module.aout2_failsafe)), CommManager.MsgPriority.User);
      
                  // reset fail safe display
                  ResetFailsafeDisplay(2);

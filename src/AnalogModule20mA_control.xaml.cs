@@ -327,7 +327,7 @@ namespace WIO
                                                                     _current_module.aout1_failsafe_enabled,
                                                                     _current_module.aout1_failsafe,
                                                                     _current_module.aout2_failsafe_enabled,
-                                                                    _current_module.aout2_failsafe)), CommManager.MsgPriority.User);
+                                                                    (_current_module.IsPropertyChanged("aout2_failsafe") ? _current_module.aout2_failsafe_previous : _current_module.aout2_failsafe))), CommManager.MsgPriority.User);
 
                 this.ResetFailsafeDisplay(1);
 
@@ -578,7 +578,7 @@ namespace WIO
                 _mainWindow.PostCommMessage(
                new Comm.SendModuleCommand(new Comm.SetA4to20FailoverCmd(_current_module.Id.Value,
                                                                     _current_module.aout1_failsafe_enabled,
-                                                                    _current_module.aout1_failsafe,
+                                                                    (_current_module.IsPropertyChanged("aout1_failsafe") ? _current_module.aout1_failsafe_previous : _current_module.aout1_failsafe),
                                                                     _current_module.aout2_failsafe_enabled,
                                                                     _current_module.aout2_failsafe)), CommManager.MsgPriority.User);
 

@@ -91,7 +91,7 @@ namespace WIO
     public class BooleanToColorConverter : DependencyObject, System.Windows.Data.IValueConverter
     {
         public static readonly DependencyProperty FalseColorProperty =
-            DependencyProperty.Register("FalseColor", typeof(Color), typeof(BooleanToColorConverter), new PropertyMetadata(null));
+            DependencyProperty.Register("FalseColor", typeof(Color), typeof(BooleanToColorConverter), new PropertyMetadata(default(Color)));
 
         public Color FalseColor
         {
@@ -102,7 +102,7 @@ namespace WIO
 
 
         public static readonly DependencyProperty TrueColorProperty =
-            DependencyProperty.Register("TrueColor", typeof(Color), typeof(BooleanToColorConverter), new PropertyMetadata(null));
+            DependencyProperty.Register("TrueColor", typeof(Color), typeof(BooleanToColorConverter), new PropertyMetadata(default(Color)));
 
         public Color TrueColor
         {

@@ -156,7 +156,7 @@ namespace WIO
 
         private void TransmitCurMessage()
         {
-            WriteHDLCFrame(_curMessage.ToBytes().ToArray(), _curMessage.ToBytes().ToArray().Count());
+            WriteHDLCFrame(_curMessage.ToBytes().ToArray(), _curMessage.ToBytes().Count);
 
             // write complete call back so we can start looking at the read buffer for a response
             if (!IsError())
@@ -280,7 +280,7 @@ namespace WIO
         {
             // Initial dummy transfer to get response
             byte dataTx = HDLC.FLAG_SEQUENCE, dataRx = 0x00;
-            if (SpiTransferByte(ref dataTx, ref dataRx) == 0)
+            if (SpiTransferByte(ref dataTx, ref dataRx) == SPI_TXFER_OK)
             {
                 // Throw away the first delimiter
                 if (dataRx == HDLC.FLAG_SEQUENCE)
@@ -295,9 +295,9 @@ namespace WIO
                 else if (_readIter != MAX_MESSAGE_SIZE)
                 {
                     _consecDelimiters = 0;
-                    if (dataRx == 0x7D) // Remove extra CONTROL_ESCAPE bytes
+                    if (dataRx == HDLC.CONTROL_ESCAPE) // Remove extra CONTROL_ESCAPE bytes
                     {
-                        if (SpiTransferByte(ref dataTx, ref dataRx) != 0) // Do a second read since we required the first response
+                        if (SpiTransferByte(ref dataTx, ref dataRx) != SPI_TXFER_OK) // Do a second read since we required the first response
                         {
                             return false;
                         }

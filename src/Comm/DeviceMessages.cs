@@ -14,7 +14,7 @@ namespace WIO.Comm {
     public const byte commandID = 0;
 
     public IdentityRequest() {
-      _message.Add( 0 );
+      _message.Add( commandID );
       // 41 bytes = reply ID, a 12-byte part number, a 10-byte firmware version, a 10-byte link
       // status and an 8-byte link address.
       _responseSize = 41;

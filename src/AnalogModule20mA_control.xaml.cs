@@ -192,7 +192,7 @@ namespace WIO
             {
                 if (!_current_module.aout1_failsafe_enabled)
                 {
-                    if((this.aout1_failsafe.IsChecked == true)){
+                    if (this.aout1_failsafe.IsChecked == true) {
                         this.aout1_failsafe_off_textbox.Visibility = Visibility.Visible;
                     }
                     this.aout1_failsafe_grip.Value = 3;
@@ -201,7 +201,7 @@ namespace WIO
                 }
                 else
                 {
-                    if((this.aout1_failsafe.IsChecked == false)){
+                    if (this.aout1_failsafe.IsChecked == false) {
                         this.aout1_failsafe_off_textbox.Visibility = Visibility.Hidden;
                     }
                     this.aout1_failsafe_off_label.Visibility = Visibility.Hidden;
@@ -211,7 +211,7 @@ namespace WIO
             {
                 if (!_current_module.aout2_failsafe_enabled)
                 {
-                    if((this.aout2_failsafe.IsChecked == true)){
+                    if (this.aout2_failsafe.IsChecked == true) {
                         this.aout2_failsafe_off_textbox.Visibility = Visibility.Visible;
                     }
                     this.aout2_failsafe_grip.Value = 3;
@@ -220,7 +220,7 @@ namespace WIO
                 }
                 else
                 {
-                    if((this.aout2_failsafe.IsChecked == false)){
+                    if (this.aout2_failsafe.IsChecked == false) {
                         this.aout2_failsafe_off_textbox.Visibility = Visibility.Hidden;
                     }
                     this.aout2_failsafe_off_label.Visibility = Visibility.Hidden;
@@ -296,22 +296,22 @@ namespace WIO
         {
             if (_current_module.IsPropertyChanged("aout1_failsafe"))
             {
-                double f;
-                if (double.TryParse(this.aout1_failsafe_editor.Text, out f))
+                double failsafe;
+                if (double.TryParse(this.aout1_failsafe_editor.Text, out failsafe))
                 {
-                    if (f > 20)
+                    if (failsafe > 20)
                     {
                         _current_module.aout1_failsafe = 20;
                     }
-                    else if (f < 4)
+                    else if (failsafe < 4)
                     {
                         _current_module.aout1_failsafe = 4;
                     }
                     else
                     {
-                        _current_module.aout1_failsafe = f;
+                        _current_module.aout1_failsafe = failsafe;
                     }
-                    _current_module.aout1_failsafe_enabled = (f<4?false:true);
+                    _current_module.aout1_failsafe_enabled = (failsafe<4?false:true);
                 }
                 else
                 {
@@ -337,20 +337,20 @@ namespace WIO
             {
                 if (_current_module.IsPropertyChanged("aout1_forced_value"))
                 {
-                    double f;
-                    if (double.TryParse(this.aout1_force_editor.Text, out f))
+                    double forcevalue;
+                    if (double.TryParse(this.aout1_force_editor.Text, out forcevalue))
                     {
-                        if (f > 20)
+                        if (forcevalue > 20)
                         {
                             _current_module.aout1_forced_value = 20;
                         }
-                        else if (f < 4)
+                        else if (forcevalue < 4)
                         {
                             _current_module.aout1_forced_value = 4;
                         }
                         else
                         {
-                            _current_module.aout1_forced_value = f;
+                            _current_module.aout1_forced_value = forcevalue;
                         }
                     }
 
@@ -549,22 +549,22 @@ namespace WIO
         {
             if (_current_module.IsPropertyChanged("aout2_failsafe"))
             {
-                double f;
-                if (double.TryParse(this.aout2_failsafe_editor.Text, out f))
+                double failsafe;
+                if (double.TryParse(this.aout2_failsafe_editor.Text, out failsafe))
                 {
-                    if (f > 20)
+                    if (failsafe > 20)
                     {
                         _current_module.aout2_failsafe = 20;
                     }
-                    else if (f < 4)
+                    else if (failsafe < 4)
                     {
                         _current_module.aout2_failsafe = 4;
                     }
                     else
                     {
-                        _current_module.aout2_failsafe = f;
+                        _current_module.aout2_failsafe = failsafe;
                     }
-                    _current_module.aout2_failsafe_enabled = (f < 4 ? false : true);
+                    _current_module.aout2_failsafe_enabled = (failsafe < 4 ? false : true);
                 }
                 else
                 {
@@ -589,20 +589,20 @@ namespace WIO
             {
                 if (_current_module.IsPropertyChanged("aout2_forced_value"))
                 {
-                    double f;
-                    if (double.TryParse(this.aout2_force_editor.Text, out f))
+                    double forcevalue;
+                    if (double.TryParse(this.aout2_force_editor.Text, out forcevalue))
                     {
-                        if (f > 20)
+                        if (forcevalue > 20)
                         {
                             _current_module.aout2_forced_value = 20;
                         }
-                        else if (f < 4)
+                        else if (forcevalue < 4)
                         {
                             _current_module.aout2_forced_value = 4;
                         }
                         else
                         {
-                            _current_module.aout2_forced_value = f;
+                            _current_module.aout2_forced_value = forcevalue;
                         }
                     }
 

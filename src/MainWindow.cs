@@ -157,13 +157,13 @@ namespace WIO
                 case ModuleType.ANALOG_10V:
                 case ModuleType.ANALOG_20MA:
                     {
-                        AnalogModule analog_module = (AnalogModule)Modules.ElementAt((int)e.ModuleID);
+                        AnalogModule analog_module = (AnalogModule)Modules.ElementAt(e.ModuleID);
                         analog_module.Update(e);
                     }
                     break;
                 case ModuleType.DIGITAL:
                     {
-                        DigitalModule digital_module = (DigitalModule)Modules.ElementAt((int)e.ModuleID);
+                        DigitalModule digital_module = (DigitalModule)Modules.ElementAt(e.ModuleID);
                         digital_module.Update(e);
                     }
                     break;

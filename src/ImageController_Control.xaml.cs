@@ -67,14 +67,14 @@ namespace WIO
 
         private void FlipControl_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var fip_ctl = sender as FlipImage;
-            if (false == fip_ctl.Reversed)
+            var flip_ctl = sender as FlipImage;
+            if (false == flip_ctl.Reversed)
             {
-                fip_ctl.Flip();
+                flip_ctl.Flip();
             }
             else
             {
-                fip_ctl.Reverse();
+                flip_ctl.Reverse();
             }
         }
 

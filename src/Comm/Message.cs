@@ -44,9 +44,9 @@ namespace WIO.Comm {
     /// little-endian host.
     /// </summary>
     protected static UInt32 Get24BitFromArray( Byte[] array, Int32 index ) {
-      Byte[] _data = new Byte[4];
-      Array.Copy( array, index, _data, 0, 3 );
-      return BitConverter.ToUInt32( _data, 0 );
+      Byte[] data = new Byte[4];
+      Array.Copy( array, index, data, 0, 3 );
+      return BitConverter.ToUInt32( data, 0 );
     }
 
   }
